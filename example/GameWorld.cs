@@ -8,12 +8,12 @@ using UnityEngine;
 
 public static class GameWorld
 {
-    public static readonly string[] Ingredients =
+    private static readonly string[] Ingredients =
     {
         "Copper", "Bronze", "Iron", "Silver", "BlackMetal", "AxeBlackMetal", "BoneFragments", "Chitin", "Thunderstone", "Amber",
         "YggdrasilWood", "AmberPearl", "Eitr", "Ruby", "ElderBark", "SurtlingCore", "GreydwarfEye", "Resin", "YmirRemains", "Stone"
     };
-    public static readonly string[] Creatures = { "Wolf", "Fenring_Cultist", "Fenring", "Goblin", "GoblinShaman", "GoblinBrute" };
+    private static readonly string[] Creatures = { "Wolf", "Fenring_Cultist", "Fenring", "Goblin", "GoblinShaman", "GoblinBrute" };
 
     public static Plugin Plugin;
     public static ZNetScene Scene;
@@ -47,7 +47,7 @@ public static class GameWorld
         return component;
     }
 
-    public static GameObject Prefab<T>(string name) where T : Component, new()
+    private static GameObject Prefab<T>(string name) where T : Component, new()
     {
         GameObject prefab = new(name);
         prefab.AddComponent<T>();

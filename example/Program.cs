@@ -81,7 +81,8 @@ foreach (string item in new[] { "BMM_Earring_Eitr", "BMM_Earring_FireResist", "B
             + $"lightning {stats.m_percentigeDamageModifiers.m_lightning}, poison {stats.m_percentigeDamageModifiers.m_poison}, spirit {stats.m_percentigeDamageModifiers.m_spirit}",
         _ => effect.m_tooltip
     };
-    Console.WriteLine($"{item} equips {effect.name} \"{Localization.instance.Localize(effect.m_name)}\": {settings}");
+    string shownName = effect.m_name != "" ? $" \"{Localization.instance.Localize(effect.m_name)}\"" : "";
+    Console.WriteLine($"{item} equips {effect.name}{shownName}: {settings}");
     PrintEitr();
 }
 ItemDrop.SharedData dvergrBelt = scene.GetPrefab("BMM_DvergrBelt").GetComponent<ItemDrop>().m_itemData.m_shared;
@@ -158,7 +159,7 @@ static void Section(string title) => Console.WriteLine($"\n== {title} ==");
 
 void PrintEitr()
 {
-    player.GetTotalFoodValue(out float hp, out float stamina, out float eitr);
+    player.GetTotalFoodValue(out _, out _, out float eitr);
     Console.WriteLine($"  eitr total: {eitr}");
 }
 
