@@ -93,6 +93,11 @@ public static class GameWorld
         return material;
     }
 
+    public static ItemDrop.SharedData Shared(string prefabName) => Scene.GetPrefab(prefabName).GetComponent<ItemDrop>().m_itemData.m_shared;
+
+    // The mithril finder's pings so far.
+    public static int Pings() => Resources.FindObjectsOfTypeAll<GameObject>().Count(o => o.name == "_bmm_vfx_WishbonePing(Clone)");
+
     // On quit the plug-in is destroyed.
     public static void Quit() => Object.Destroy(Plugin.gameObject);
 }

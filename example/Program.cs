@@ -29,7 +29,7 @@ foreach (Recipe recipe in GameWorld.ObjectDB.m_recipes)
 }
 
 Section("Hammer build table");
-foreach (GameObject prefab in scene.GetPrefab("Hammer").GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces.m_pieces)
+foreach (GameObject prefab in GameWorld.Shared("Hammer").m_buildPieces.m_pieces)
 {
     Piece piece = prefab.GetComponent<Piece>();
     Console.WriteLine($"{prefab.name}: {piece.m_category} at {piece.m_craftingStation.name} <- " + string.Join(", ", piece.m_resources.Select(r => $"{r.m_resItem.name} {r.m_amount}{(r.m_recover ? " refunded" : "")}")));
@@ -53,8 +53,8 @@ foreach (Smelter.ItemConversion conversion in scene.GetPrefab("smelter").GetComp
 
 Section("Mithril tools");
 foreach (string tool in new[] { "BMM_MithrilCultivator", "BMM_MithrilHammer", "BMM_MithrilHoe" })
-    Console.WriteLine($"{tool} builds from {scene.GetPrefab(tool).GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces.name}");
-Console.WriteLine($"BMM_MithrilPickaxe digs with {scene.GetPrefab("BMM_MithrilPickaxe").GetComponent<ItemDrop>().m_itemData.m_shared.m_spawnOnHitTerrain.name}");
+    Console.WriteLine($"{tool} builds from {GameWorld.Shared(tool).m_buildPieces.name}");
+Console.WriteLine($"BMM_MithrilPickaxe digs with {GameWorld.Shared("BMM_MithrilPickaxe").m_spawnOnHitTerrain.name}");
 
 Section("Deposits");
 foreach (ZoneSystem.ZoneVegetation vegetation in GameWorld.ZoneSystem.m_vegetation)
@@ -71,7 +71,7 @@ Player player = new GameObject("Player").AddComponent<Player>();
 PrintEitr();
 foreach (string item in new[] { "BMM_Earring_Eitr", "BMM_Earring_FireResist", "BMM_Earring_FrostResist", "BMM_EitrBelt", "BMM_ElementalistBelt", "BMM_HogwartsBelt", "BMM_NecromancerBelt" })
 {
-    StatusEffect effect = scene.GetPrefab(item).GetComponent<ItemDrop>().m_itemData.m_shared.m_equipStatusEffect;
+    StatusEffect effect = GameWorld.Shared(item).m_equipStatusEffect;
     player.GetSEMan().AddStatusEffect(effect);
     string settings = effect switch
     {
@@ -85,17 +85,17 @@ foreach (string item in new[] { "BMM_Earring_Eitr", "BMM_Earring_FireResist", "B
     Console.WriteLine($"{item} equips {effect.name}{shownName}: {settings}");
     PrintEitr();
 }
-ItemDrop.SharedData dvergrBelt = scene.GetPrefab("BMM_DvergrBelt").GetComponent<ItemDrop>().m_itemData.m_shared;
+ItemDrop.SharedData dvergrBelt = GameWorld.Shared("BMM_DvergrBelt");
 Console.WriteLine($"BMM_DvergrBelt eitr regen modifier: {dvergrBelt.m_eitrRegenModifier}");
 Console.WriteLine("The config manager sets Eitr Belt Eitr Bonus to 100 and Dvergr Belt Eitr Regen to 1.5:");
 Plugin._eitrBeltEitrBonus.Value = 100f;
 Plugin._dvergrBeltEitrRegen.Value = 1.5f;
-Console.WriteLine($"Wizard's belt tooltip: {scene.GetPrefab("BMM_EitrBelt").GetComponent<ItemDrop>().m_itemData.m_shared.m_equipStatusEffect.m_tooltip}");
+Console.WriteLine($"Wizard's belt tooltip: {GameWorld.Shared("BMM_EitrBelt").m_equipStatusEffect.m_tooltip}");
 Console.WriteLine($"BMM_DvergrBelt eitr regen modifier: {dvergrBelt.m_eitrRegenModifier}");
 PrintEitr();
 
 Section("Mithril finder");
-StatusEffect finder = scene.GetPrefab("BMM_GoldenWishbone").GetComponent<ItemDrop>().m_itemData.m_shared.m_equipStatusEffect;
+StatusEffect finder = GameWorld.Shared("BMM_GoldenWishbone").m_equipStatusEffect;
 Console.WriteLine($"{Localization.instance.Localize(finder.m_name)}: {Localization.instance.Localize(finder.m_tooltip)}");
 GameObject deposit = GameWorld.Place("BMM_MineRock_Mithril", new Vector3(0, 0, 0));
 Console.WriteLine($"A mithril deposit at {deposit.transform.position}, beacon range {deposit.GetComponent<Beacon>().m_range} m");
@@ -106,7 +106,7 @@ int pings = 0;
 for (float time = 0f; time < 40f; time += 0.25f)
 {
     wearer.GetSEMan().Update(0.25f);
-    int count = Resources.FindObjectsOfTypeAll<GameObject>().Count(o => o.name == "_bmm_vfx_WishbonePing(Clone)");
+    int count = GameWorld.Pings();
     if (count > pings) Console.WriteLine($"{time + 0.25f,5:F2} s, {Vector3.Distance(wearer.transform.position, deposit.transform.position),5:F2} m away: ping at {wearer.transform.position}");
     pings = count;
     wearer.transform.position = Vector3.MoveTowards(wearer.transform.position, deposit.transform.position, 0.25f);

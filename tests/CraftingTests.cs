@@ -46,7 +46,7 @@ public class CraftingTests
     [Fact]
     public void Stacks_AreInTheHammerTable()
     {
-        GameObject[] pieces = TestWorld.Shared("Hammer").m_buildPieces.m_pieces.ToArray();
+        GameObject[] pieces = GameWorld.Shared("Hammer").m_buildPieces.m_pieces.ToArray();
         Assert.Equal(new[] { "BMM_MithrilStack", "BMM_MeteoriteStack", "BMM_WarpstoneStack" }, pieces.Select(p => p.name));
         Assert.All(pieces.Select(p => p.GetComponent<Piece>()), piece =>
         {
@@ -60,10 +60,10 @@ public class CraftingTests
     [Fact]
     public void MithrilTools_UseTheGameTablesAndTerrainPrefab()
     {
-        Assert.Equal("_CultivatorPieceTable", TestWorld.Shared("BMM_MithrilCultivator").m_buildPieces.name);
-        Assert.Equal("_HammerPieceTable", TestWorld.Shared("BMM_MithrilHammer").m_buildPieces.name);
-        Assert.Equal("_HoePieceTable", TestWorld.Shared("BMM_MithrilHoe").m_buildPieces.name);
-        Assert.Same(TestWorld.Shared("PickaxeBlackMetal").m_spawnOnHitTerrain, TestWorld.Shared("BMM_MithrilPickaxe").m_spawnOnHitTerrain);
+        Assert.Equal("_CultivatorPieceTable", GameWorld.Shared("BMM_MithrilCultivator").m_buildPieces.name);
+        Assert.Equal("_HammerPieceTable", GameWorld.Shared("BMM_MithrilHammer").m_buildPieces.name);
+        Assert.Equal("_HoePieceTable", GameWorld.Shared("BMM_MithrilHoe").m_buildPieces.name);
+        Assert.Same(GameWorld.Shared("PickaxeBlackMetal").m_spawnOnHitTerrain, GameWorld.Shared("BMM_MithrilPickaxe").m_spawnOnHitTerrain);
     }
 
     [Fact]

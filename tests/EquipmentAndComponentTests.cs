@@ -20,14 +20,14 @@ public class EquipmentAndComponentTests
         Assert.Equal(50f, Eitr(TestWorld.Wearing("BMM_Earring_Eitr")));
         Assert.Equal(72f, Eitr(TestWorld.Wearing("BMM_EitrBelt")));
         Assert.Equal(122f, Eitr(TestWorld.Wearing("BMM_Earring_Eitr", "BMM_EitrBelt")));
-        Assert.Equal("Eitr +50", TestWorld.Shared("BMM_Earring_Eitr").m_equipStatusEffect.m_tooltip);
+        Assert.Equal("Eitr +50", GameWorld.Shared("BMM_Earring_Eitr").m_equipStatusEffect.m_tooltip);
     }
 
     [Fact]
     public void OtherEarringsAndBelts_CarryTheirEffects()
     {
         _ = TestWorld.Scene;
-        SE_Stats Stats(string item) => (SE_Stats)TestWorld.Shared(item).m_equipStatusEffect;
+        SE_Stats Stats(string item) => (SE_Stats)GameWorld.Shared(item).m_equipStatusEffect;
         Assert.Equal((HitData.DamageType.Fire, HitData.DamageModifier.VeryResistant), Stats("BMM_Earring_FireResist").m_mods.Select(m => (m.m_type, m.m_modifier)).Single());
         Assert.Equal((HitData.DamageType.Frost, HitData.DamageModifier.VeryResistant), Stats("BMM_Earring_FrostResist").m_mods.Select(m => (m.m_type, m.m_modifier)).Single());
         Assert.Equal((Skills.SkillType.ElementalMagic, 30f), (Stats("BMM_ElementalistBelt").m_skillLevel, Stats("BMM_ElementalistBelt").m_skillLevelModifier));
@@ -36,7 +36,7 @@ public class EquipmentAndComponentTests
         HitData.DamageTypes elements = hogwarts.m_percentigeDamageModifiers;
         Assert.Equal((Skills.SkillType.ElementalMagic, 3f), (hogwarts.m_modifyAttackSkill, hogwarts.m_damageModifier));
         Assert.All(new[] { elements.m_fire, elements.m_frost, elements.m_lightning, elements.m_poison, elements.m_spirit }, value => Assert.Equal(0.3f, value, 5));
-        Assert.Equal(1f, TestWorld.Shared("BMM_DvergrBelt").m_eitrRegenModifier);
+        Assert.Equal(1f, GameWorld.Shared("BMM_DvergrBelt").m_eitrRegenModifier);
     }
 
     [Fact]
@@ -47,9 +47,9 @@ public class EquipmentAndComponentTests
         {
             Player wearer = TestWorld.Wearing("BMM_GoldenWishbone");
             wearer.transform.position = position;
-            int before = TestWorld.Pings();
+            int before = GameWorld.Pings();
             for (float time = 0f; time < seconds; time += 0.25f) wearer.GetSEMan().Update(0.25f);
-            return TestWorld.Pings() - before;
+            return GameWorld.Pings() - before;
         }
         int near = PingsOver(20f, new Vector3(1001, 0, 0));
         int far = PingsOver(20f, new Vector3(1018, 0, 0));
@@ -61,8 +61,8 @@ public class EquipmentAndComponentTests
     public void Localizer_LoadsTheModsTexts()
     {
         _ = TestWorld.Scene;
-        Assert.Equal("Eitr Earring", Localization.instance.Localize(TestWorld.Shared("BMM_Earring_Eitr").m_equipStatusEffect.m_name));
-        Assert.Equal("Mithril Finder", Localization.instance.Localize(TestWorld.Shared("BMM_GoldenWishbone").m_equipStatusEffect.m_name));
+        Assert.Equal("Eitr Earring", Localization.instance.Localize(GameWorld.Shared("BMM_Earring_Eitr").m_equipStatusEffect.m_name));
+        Assert.Equal("Mithril Finder", Localization.instance.Localize(GameWorld.Shared("BMM_GoldenWishbone").m_equipStatusEffect.m_name));
     }
 
     [Fact]

@@ -48,11 +48,11 @@ public class StartAndConfigTests
             Plugin._eitrBeltEitrBonus.Value = 500f;
             Assert.Equal(1, changes);
             Assert.Equal(200f, Plugin._eitrBeltEitrBonus.Value);
-            Assert.Equal("Eitr +200", TestWorld.Shared("BMM_EitrBelt").m_equipStatusEffect.m_tooltip);
+            Assert.Equal("Eitr +200", GameWorld.Shared("BMM_EitrBelt").m_equipStatusEffect.m_tooltip);
             Assert.Contains("Eitr Belt Eitr Bonus = 200", File.ReadAllText(GameWorld.Plugin.Config.ConfigFilePath));
 
             Plugin._dvergrBeltEitrRegen.Value = 1.5f;
-            Assert.Equal(1.5f, TestWorld.Shared("BMM_DvergrBelt").m_eitrRegenModifier);
+            Assert.Equal(1.5f, GameWorld.Shared("BMM_DvergrBelt").m_eitrRegenModifier);
         }
         finally
         {

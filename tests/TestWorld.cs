@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using BepInEx.Configuration;
 using MithrilMine;
 using UnityEngine;
@@ -32,17 +31,13 @@ public static class TestWorld
 
     public static ZNetScene Scene => GameWorld.Scene;
 
-    public static ItemDrop.SharedData Shared(string prefabName) => Scene.GetPrefab(prefabName).GetComponent<ItemDrop>().m_itemData.m_shared;
-
     // A private entry, set as the in-game config manager would.
     public static ConfigEntryBase Entry(string field) => (ConfigEntryBase)typeof(Plugin).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
 
     public static Player Wearing(params string[] items)
     {
         Player player = new GameObject("Player").AddComponent<Player>();
-        foreach (string item in items) player.GetSEMan().AddStatusEffect(Shared(item).m_equipStatusEffect);
+        foreach (string item in items) player.GetSEMan().AddStatusEffect(GameWorld.Shared(item).m_equipStatusEffect);
         return player;
     }
-
-    public static int Pings() => Resources.FindObjectsOfTypeAll<GameObject>().Count(o => o.name == "_bmm_vfx_WishbonePing(Clone)");
 }
