@@ -51,6 +51,19 @@ public class MineTests
             Assert.Equal((6, 8), (rock.m_dropItems.m_dropMin, rock.m_dropItems.m_dropMax));
             Assert.Equal(new[] { ("BMM_MithrilOre", 0.85f), ("Stone", 1f) }, rock.m_dropItems.m_drops.Select(d => (d.m_item.name, d.m_weight)));
         });
+
+        // Changed while the game runs, as the config manager or the server does.
+        TestWorld.Entry("_mithrilMineDropMin").BoxedValue = 2;
+        TestWorld.Entry("_mithrilMineDropMax").BoxedValue = 4;
+        try
+        {
+            Assert.All(rocks, rock => Assert.Equal((2, 4), (rock.m_dropItems.m_dropMin, rock.m_dropItems.m_dropMax)));
+        }
+        finally
+        {
+            TestWorld.Entry("_mithrilMineDropMin").BoxedValue = 6;
+            TestWorld.Entry("_mithrilMineDropMax").BoxedValue = 8;
+        }
     }
 
     [Fact]

@@ -1028,18 +1028,28 @@ namespace MithrilMine
             MineRock[] mithrilMine01MineRock = _mithrilMine01.GetComponentsInChildren<MineRock>(true);
             MineRock[] mithrillMine02MineRock = _mithrilMine02.GetComponentsInChildren<MineRock>(true);
 
-            // These handlers assign only the local copies. LinkDrop below receives the values read
-            // at this moment.
-            _mithrilMineDropMin.SettingChanged += (_, __) => mineDropMin = _mithrilMineDropMin.Value;
+            // A change at run time links the drops again. Each handler is removed before it is
+            // added, so a world loaded again leaves only one.
+            _mithrilMineDropMin.SettingChanged -= MineDropChanged;
+            _mithrilMineDropMin.SettingChanged += MineDropChanged;
             mineDropMin = _mithrilMineDropMin.Value;
 
-            _mithrilMineDropMax.SettingChanged += (_, __) => mineDropMax = _mithrilMineDropMax.Value;
+            _mithrilMineDropMax.SettingChanged -= MineDropChanged;
+            _mithrilMineDropMax.SettingChanged += MineDropChanged;
             mineDropMax = _mithrilMineDropMax.Value;
 
             // Both mine prefabs are edited in place, so every later instance of either mine uses
             // this table.
             LinkDrop(zNetScene, mithrilMine01MineRock, mineDropMin, mineDropMax);
             LinkDrop(zNetScene, mithrillMine02MineRock, mineDropMin, mineDropMax);
+        }
+
+        /// <summary>
+        /// Out of a world there is no scene; the next one to wake reads the new values.
+        /// </summary>
+        private static void MineDropChanged(object sender, EventArgs e)
+        {
+            if (ZNetScene.instance != null) InitMine(ZNetScene.instance);
         }
 
         /// <summary>
