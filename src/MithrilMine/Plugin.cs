@@ -704,14 +704,14 @@ namespace MithrilMine
             LightBelt.RequiredItems.Add("Resin", 28);
             LightBelt.Configurable = Configurability.Recipe;
 
-            Item NecromacerBelt = new(_mithrilBundle, "BMM_NecromancerBelt");
-            NecromacerBelt.Crafting.Add(CraftingTable.ArtisanTable, 1);
-            NecromacerBelt.RequiredItems.Add("YmirRemains", 6);
-            NecromacerBelt.RequiredItems.Add("Eitr", 18);
-            NecromacerBelt.RequiredItems.Add("BlackMetal", 12);
-            NecromacerBelt.RequiredItems.Add("YggdrasilWood", 18);
-            NecromacerBelt.Configurable = Configurability.Recipe;
-            ItemDrop.ItemData itemDataNecromancerBelt = NecromacerBelt.Prefab.GetComponent<ItemDrop>().m_itemData;
+            Item NecromancerBelt = new(_mithrilBundle, "BMM_NecromancerBelt");
+            NecromancerBelt.Crafting.Add(CraftingTable.ArtisanTable, 1);
+            NecromancerBelt.RequiredItems.Add("YmirRemains", 6);
+            NecromancerBelt.RequiredItems.Add("Eitr", 18);
+            NecromancerBelt.RequiredItems.Add("BlackMetal", 12);
+            NecromancerBelt.RequiredItems.Add("YggdrasilWood", 18);
+            NecromancerBelt.Configurable = Configurability.Recipe;
+            ItemDrop.ItemData itemDataNecromancerBelt = NecromancerBelt.Prefab.GetComponent<ItemDrop>().m_itemData;
             SE_Stats SE_NecroBelt = ScriptableObject.CreateInstance<SE_Stats>();
             SE_NecroBelt.name = "bmm_necromancer_se";
             SE_NecroBelt.m_name = itemDataNecromancerBelt.m_shared.m_name;
@@ -856,11 +856,11 @@ namespace MithrilMine
                 GameObject hoePieceTable = Resources.FindObjectsOfTypeAll<GameObject>().FirstOrDefault(x => x.name == "_HoePieceTable");
                 hoeComponent.m_itemData.m_shared.m_buildPieces = hoePieceTable != null ? hoePieceTable.GetComponent<PieceTable>() : null;
 
-                ItemDrop pickaxeComponet = __instance.GetPrefab("BMM_MithrilPickaxe").GetComponent<ItemDrop>();
+                ItemDrop pickaxeComponent = __instance.GetPrefab("BMM_MithrilPickaxe").GetComponent<ItemDrop>();
                 ItemDrop blackmetalPickaxeComponent = __instance.GetPrefab("PickaxeBlackMetal").GetComponent<ItemDrop>();
                 // The pickaxe borrows the black metal pickaxe's terrain-hit spawn, so it digs
                 // terrain the same way.
-                pickaxeComponet.m_itemData.m_shared.m_spawnOnHitTerrain = blackmetalPickaxeComponent != null ? blackmetalPickaxeComponent.m_itemData.m_shared.m_spawnOnHitTerrain : null;
+                pickaxeComponent.m_itemData.m_shared.m_spawnOnHitTerrain = blackmetalPickaxeComponent != null ? blackmetalPickaxeComponent.m_itemData.m_shared.m_spawnOnHitTerrain : null;
             }
 
             /// <summary>
@@ -1026,7 +1026,7 @@ namespace MithrilMine
             // Inactive children are included so that veins hidden in the prefab also get the new
             // drops.
             MineRock[] mithrilMine01MineRock = _mithrilMine01.GetComponentsInChildren<MineRock>(true);
-            MineRock[] mithrillMine02MineRock = _mithrilMine02.GetComponentsInChildren<MineRock>(true);
+            MineRock[] mithrilMine02MineRock = _mithrilMine02.GetComponentsInChildren<MineRock>(true);
 
             // A change at run time links the drops again. Each handler is removed before it is
             // added, so a world loaded again leaves only one.
@@ -1041,7 +1041,7 @@ namespace MithrilMine
             // Both mine prefabs are edited in place, so every later instance of either mine uses
             // this table.
             LinkDrop(zNetScene, mithrilMine01MineRock, mineDropMin, mineDropMax);
-            LinkDrop(zNetScene, mithrillMine02MineRock, mineDropMin, mineDropMax);
+            LinkDrop(zNetScene, mithrilMine02MineRock, mineDropMin, mineDropMax);
         }
 
         /// <summary>
