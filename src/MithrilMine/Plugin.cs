@@ -374,7 +374,7 @@ namespace MithrilMine
             #region mithril
 
             // Raw smelting outputs are not configurable. They come only from smelting and mining.
-            Item MithrilOre = new(_mithrilBundle, "BMM_Mithril") { Configurable = Configurability.Disabled };
+            Item Mithril = new(_mithrilBundle, "BMM_Mithril") { Configurable = Configurability.Disabled };
 
             Item MithrilCoins = new(_mithrilBundle, "BMM_MithrilCoins");
             MithrilCoins.Crafting.Add(CraftingTable.Forge, 1);
@@ -383,7 +383,7 @@ namespace MithrilMine
             MithrilCoins.CraftAmount = 10;
             MithrilCoins.Configurable = Configurability.Recipe;
 
-            Item OreMithril = new(_mithrilBundle, "BMM_MithrilOre") { Configurable = Configurability.Disabled };
+            Item MithrilOre = new(_mithrilBundle, "BMM_MithrilOre") { Configurable = Configurability.Disabled };
 
             #endregion
 
