@@ -873,17 +873,15 @@ namespace MithrilMine
                 // still resets the mines.
                 if (_enableReset.Value == Toggle.Off) return;
 
-                List<int> list = new List<int>();
+                List<int> resetDays = new List<int>();
 
                 // Builds every reset day up to day 1000: the multiples of Reset Day. With Reset
                 // Day 15, 1000 / 15 = 66, so days 15, 30, ..., 990. Integer division drops the
                 // remainder, and no reset day is listed past 1000. Reset Day 1 gives days 1 to
                 // 1000.
-                for (int num = 1; num <= 1000 / _resetDay.Value; num++)
+                for (int multiple = 1; multiple <= 1000 / _resetDay.Value; multiple++)
                 {
-                    int day = _resetDay.Value * num;
-
-                    list.Add(day);
+                    resetDays.Add(_resetDay.Value * multiple);
                 }
 
                 int currentDay = __instance.GetDay();
@@ -891,10 +889,10 @@ namespace MithrilMine
                 // Matches only when today is exactly one of the listed days. The values are
                 // distinct, so this runs at most once per morning. A morning that is skipped means
                 // no reset until the next multiple.
-                foreach (int numday in list.Where(num2 => num2 == currentDay))
+                foreach (int resetDay in resetDays.Where(day => day == currentDay))
                 {
                     ResetMines();
-                    Debug.Log("MithrilMine reset day! Current Day: " + currentDay + " / Reset Day: " + numday);
+                    Debug.Log("MithrilMine reset day! Current Day: " + currentDay + " / Reset Day: " + resetDay);
                 }
             }
 
@@ -1139,13 +1137,10 @@ namespace MithrilMine
                         // With a chance of 50, a roll of 0 to 50 out of 0 to 100 spawns, about
                         // half the time. Random.Range on floats includes 100, so a chance of 100
                         // always spawns.
-                        bool flag = UnityEngine.Random.Range(0f, 100f) <= spawnRock.m_chanceToSpawn;
+                        bool spawn = UnityEngine.Random.Range(0f, 100f) <= spawnRock.m_chanceToSpawn;
                         // SetSpawned is invoked by name. If the method is not found, the call is
                         // skipped and the vein keeps the state set above.
-                        AccessTools.Method(typeof(RandomSpawn), "SetSpawned")?.Invoke(spawnRock, new object[]
-                        {
-                    flag
-                        });
+                        AccessTools.Method(typeof(RandomSpawn), "SetSpawned")?.Invoke(spawnRock, new object[] { spawn });
                     }
                 }
             }
@@ -1174,13 +1169,13 @@ namespace MithrilMine
                         {
                             // Destroying through ZNetScene removes the networked object for all
                             // peers, not just locally.
-                            if (!(destructible == null || !destructible.isActiveAndEnabled))
+                            if (destructible != null && destructible.isActiveAndEnabled)
                                 ZNetScene.instance.Destroy(destructible.gameObject);
                         }
 
                         foreach (MineRock mineRock in spawnRock.GetComponentsInChildren<MineRock>(false))
                         {
-                            if (!(mineRock == null || !mineRock.isActiveAndEnabled))
+                            if (mineRock != null && mineRock.isActiveAndEnabled)
                                 ZNetScene.instance.Destroy(mineRock.gameObject);
                         }
                     }
